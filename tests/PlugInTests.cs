@@ -1,0 +1,27 @@
+using BelneLia.AspenFeedstockAssayManager.UI.Infrastructure;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    public class PlugInTests
+    {
+        [Fact]
+        public void LoadGivesTheThreeRibbonButtons()
+        {
+            Host host = new Host();
+
+            Assert.True(host.PlugIn.Initialize(null));
+            IAfamPlugInCommand[] buttons = host.PlugIn.GetUICommandList().ToArray();
+            Assert.Equal(new[] { "Import", "ExportMapping", "ReplaceMapping" }, buttons.Select(button => button.ControlItemName));
+            Assert.All(buttons, button =>
+            {
+                Assert.Equal("AFAMTabHome", button.TabItemName);
+                Assert.Equal("SpiralXML", button.GroupItemName);
+                Assert.NotNull(button.ImplementCommand);
+            });
+            Assert.Equal(3, buttons.Select(button => button.ImplementCommand).Distinct().Count());
+            host.PlugIn.Exit();
+        }
+    }
+}
