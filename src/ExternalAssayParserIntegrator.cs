@@ -584,10 +584,9 @@ namespace ExternalAssayParser
                                                   if (valuenode == null)
                                                   {
                                                       // An initial or final cut point with no
-                                                      // InputValue/Value stops the whole file: assays
-                                                      // built so far are returned and the current assay is
-                                                      // dropped.
-                                                      return assays;
+                                                      // InputValue/Value leaves that bound empty, so
+                                                      // the cut is skipped below.
+                                                      continue;
                                                   }
                                                   double dValue = double.NaN; 
                                                   if (double.TryParse(valuenode.InnerText, System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out dValue))
@@ -607,7 +606,7 @@ namespace ExternalAssayParser
                                                   XmlNode valuenode = helper.GetSubNodeByPath(cutpropnode, new List<string>() { "InputValue", "Value" });
                                                   if (valuenode == null)
                                                   {
-                                                      return assays;
+                                                      continue;
                                                   }
                                                   double dValue = double.NaN;
                                                   if (double.TryParse(valuenode.InnerText, System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out dValue))
@@ -640,21 +639,21 @@ namespace ExternalAssayParser
                                           }
                                           AFAMIndepProp propind = BuildInMap.propMap[PropName];
                                           IAfamPropertiesForCutsTable curTable = null;
+                                          AFAMCutData propcutdata = cutdata;
                                           if (String.Equals(propind.PropertyName, "MassComposition")
                                               || String.Equals(propind.PropertyName, "VolumeComposition")
                                               || String.Equals(propind.PropertyName, "MoleComposition") )
                                           {
                                               // Composition data under C1_C4 or C5S is put into a
-                                              // whole-crude IBP-FBP cut, and that replacement
-                                              // cutdata stays in use for the rest of this cut's
-                                              // properties.
+                                              // whole-crude IBP-FBP cut; the cut's other properties
+                                              // keep its own bounds.
                                               if (String.Equals(cutdata.CutName, "C1_C4")
                                                   || String.Equals(cutdata.CutName, "C5S"))
                                               {
-                                                  cutdata = new AFAMCutData();
-                                                  cutdata.CutName = "WholeCrude";
-                                                  cutdata.LowerTemplerature = "IBP";
-                                                  cutdata.UpperTemperature = "FBP";
+                                                  propcutdata = new AFAMCutData();
+                                                  propcutdata.CutName = "WholeCrude";
+                                                  propcutdata.LowerTemplerature = "IBP";
+                                                  propcutdata.UpperTemperature = "FBP";
                                               }
                                               curTable = comppropdatatable;
                                           }
@@ -688,7 +687,7 @@ namespace ExternalAssayParser
                                                       // CreateCut returns the matching existing cut when
                                                       // there is one, so several properties with the same
                                                       // bounds go into one cut.
-                                                      IAfamCutDescription needcut = CreateCut(curTable, cutdata);
+                                                      IAfamCutDescription needcut = CreateCut(curTable, propcutdata);
                                                       if (String.Equals(curpropIns.Property.Name, "MassComposition"))
                                                       {
                                                           needcut.LightBasis = "mass";

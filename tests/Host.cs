@@ -66,3 +66,55 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    /// <summary>
+    /// Builds the parts of an assay XML file.
+    /// </summary>
+    public static class AssayXml
+    {
+        public static string File(params string[] assays)
+        {
+            return "<RefineryAssays>" + string.Concat(assays) + "</RefineryAssays>";
+        }
+
+        public static string Assay(string name, params string[] parts)
+        {
+            return "<RefineryAssay><RefineryAssayName><Value>" + name + "</Value></RefineryAssayName>" + string.Concat(parts) + "</RefineryAssay>";
+        }
+
+        public static string Bulk(params string[] properties)
+        {
+            return "<BulkProperties>" + string.Concat(properties) + "</BulkProperties>";
+        }
+
+        public static string BulkProperty(string name, string value, string unit = null)
+        {
+            return "<BulkProperty Name=\"" + name + "\"><Value><Value>" + value + "</Value>" + Unit(unit) + "</Value></BulkProperty>";
+        }
+
+        public static string Cuts(params string[] cuts)
+        {
+            return "<PlantDataGroups><PlantDataGroup><Cuts>" + string.Concat(cuts) + "</Cuts></PlantDataGroup></PlantDataGroups>";
+        }
+
+        public static string Cut(string name, params string[] properties)
+        {
+            return "<Cut Name=\"" + name + "\"><Properties>" + string.Concat(properties) + "</Properties></Cut>";
+        }
+
+        /// <summary>
+        /// A cut property; a null value leaves out InputValue/Value.
+        /// </summary>
+        public static string Property(string name, string value, string unit = null)
+        {
+            return "<Property Name=\"" + name + "\"><InputValue>" + (value == null ? "" : "<Value>" + value + "</Value>") + Unit(unit) + "</InputValue></Property>";
+        }
+
+        private static string Unit(string unit)
+        {
+            return unit == null ? "" : "<Unit>" + unit + "</Unit>";
+        }
+    }
+}
