@@ -3,6 +3,7 @@ using ExternalAssayParser;
 using Microsoft.Practices.Composite.Events;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Unity;
 using Xunit;
@@ -52,6 +53,16 @@ namespace Tests
             return ConvertXMLToAssay(fileName);
         }
 
+        /// <summary>
+        /// The value of the property (or component) in the named cut of the table.
+        /// </summary>
+        public static double Value(IAfamPropertiesForCutsTable table, string cutName, string name)
+        {
+            IAfamCutDescription cut = table.Cuts.Cuts.Single(each => each.Name == cutName);
+            IAfamPropertyInstance instance = table.Properties.PropertyInstances.Single(each => each.Property.Name == name || each.Parameter.StringValue == name);
+            return table.CreateAt(cut, instance).ValueSI;
+        }
+
         private object Call(string name, object argument)
         {
             MethodInfo method = typeof(ExternalAssayParserIntegrator).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -74,7 +85,7 @@ namespace Tests
     /// </summary>
     public static class AssayXml
     {
-        public static string File(params string[] assays)
+        public static string AssayFile(params string[] assays)
         {
             return "<RefineryAssays>" + string.Concat(assays) + "</RefineryAssays>";
         }

@@ -17,16 +17,6 @@ namespace Tests
             AFAMLogHelper.ClearLog();
         }
 
-        /// <summary>
-        /// The value of the property (or component) in the named cut of the table.
-        /// </summary>
-        private static double Value(IAfamPropertiesForCutsTable table, string cutName, string name)
-        {
-            IAfamCutDescription cut = table.Cuts.Cuts.Single(each => each.Name == cutName);
-            IAfamPropertyInstance instance = table.Properties.PropertyInstances.Single(each => each.Property.Name == name || each.Parameter.StringValue == name);
-            return table.CreateAt(cut, instance).ValueSI;
-        }
-
         private static IAfamPropertiesForCutsTable Input(IAfamAssay assay)
         {
             return assay.namedRawDataCuts["Input"];
@@ -37,30 +27,30 @@ namespace Tests
         {
             host.Case.CreateAssay("Crude");
 
-            List<IAfamAssay> assays = host.Import(File(
+            List<IAfamAssay> assays = host.Import(AssayFile(
                 Assay("Crude", Bulk(BulkProperty("Density", "850"))),
                 Assay("Light", "<SourceType><Value>CSV</Value></SourceType>", Bulk(), Cuts())));
 
             Assert.Equal(new[] { "Crude - 1", "Light" }, assays.Select(assay => ((AfamAssay)assay).Name));
             Assert.Equal(3, host.Case.Assays.Count);
             Assert.Equal(new[] { "spiral", "CSV" }, assays.Select(assay => assay.Description.FromSource));
-            Assert.Equal(850, Value(Input(assays[0]), "WholeCrude", "Density"), 6);
+            Assert.Equal(850, Host.Value(Input(assays[0]), "WholeCrude", "Density"), 6);
             Assert.Contains("Created assay Crude - 1.", AFAMLogHelper.GetFullLog());
         }
 
         [Fact]
         public void ValuesTakeTheFileUnitElseTheMappingUnitAndShareCutsByBounds()
         {
-            IAfamAssay assay = host.Import(File(Assay("Crude",
+            IAfamAssay assay = host.Import(AssayFile(Assay("Crude",
                 Bulk(BulkProperty("Density", "0.85", "g/cm3"), BulkProperty("Sulphur", "1.5")),
                 Cuts(Cut("Naphtha", Property("Initial cut point", "36"), Property("Final cut point", "180"), Property("Density", "0.74", "g/cm3"), Property("Mass Yield", "20"), Property("Viscosity at 40C", "0.6"))))))[0];
 
             IAfamPropertiesForCutsTable input = Input(assay);
-            Assert.Equal(850, Value(input, "WholeCrude", "Density"), 6);
-            Assert.Equal(0.015, Value(input, "WholeCrude", "Sulfur"), 9);
-            Assert.Equal(740, Value(input, "Naphtha", "Density"), 6);
-            Assert.Equal(0.2, Value(input, "Naphtha", "MassYield"), 9);
-            Assert.Equal(0.6E-6, Value(input, "Naphtha", "KinematicViscosity"), 12);
+            Assert.Equal(850, Host.Value(input, "WholeCrude", "Density"), 6);
+            Assert.Equal(0.015, Host.Value(input, "WholeCrude", "Sulfur"), 9);
+            Assert.Equal(740, Host.Value(input, "Naphtha", "Density"), 6);
+            Assert.Equal(0.2, Host.Value(input, "Naphtha", "MassYield"), 9);
+            Assert.Equal(0.6E-6, Host.Value(input, "Naphtha", "KinematicViscosity"), 12);
             Assert.Equal(40, input.Properties.PropertyInstances.Single(each => each.Property.Name == "KinematicViscosity").Parameter.ValueSI, 9);
             IAfamCutDescription naphtha = input.Cuts.Cuts.Single(cut => cut.Name == "Naphtha");
             Assert.Equal(new[] { 36.0, 180.0 }, new[] { naphtha.LowerTemperature.ValueSI, naphtha.UpperTemperature.ValueSI });
@@ -70,20 +60,20 @@ namespace Tests
         [Fact]
         public void CompositionUnderC1C4GoesToTheWholeCrudeComponentCutAndTheRestStaysInC1C4()
         {
-            IAfamAssay assay = host.Import(File(Assay("Crude",
+            IAfamAssay assay = host.Import(AssayFile(Assay("Crude",
                 Bulk(BulkProperty("Mass Yield", "100")),
                 Cuts(Cut("C1_C4", Property("Ethane", "1.2", "wt%"), Property("Mass Yield", "3"))))))[0];
 
-            Assert.Equal(0.012, Value(assay.ComponentData, "WholeCrude", "Ethane"), 9);
+            Assert.Equal(0.012, Host.Value(assay.ComponentData, "WholeCrude", "Ethane"), 9);
             Assert.Equal("mass", assay.ComponentData.Cuts.Cuts.Single().LightBasis);
-            Assert.Equal(1, Value(Input(assay), "WholeCrude", "MassYield"), 9);
-            Assert.Equal(0.03, Value(Input(assay), "C1_C4", "MassYield"), 9);
+            Assert.Equal(1, Host.Value(Input(assay), "WholeCrude", "MassYield"), 9);
+            Assert.Equal(0.03, Host.Value(Input(assay), "C1_C4", "MassYield"), 9);
         }
 
         [Fact]
         public void CutPointWithoutValueSkipsTheCutAndTheFileGoesOn()
         {
-            List<IAfamAssay> assays = host.Import(File(
+            List<IAfamAssay> assays = host.Import(AssayFile(
                 Assay("Crude", Bulk(), Cuts(
                     Cut("Residue", Property("Initial cut point", null), Property("Final cut point", "600"), Property("Density", "990")),
                     Cut("Gas oil", Property("Initial cut point", "350"), Property("Final cut point", null), Property("Density", "900")))),
@@ -96,7 +86,7 @@ namespace Tests
         [Fact]
         public void UnknownNamesAreLoggedOncePerAssay()
         {
-            host.Import(File(Assay("Crude",
+            host.Import(AssayFile(Assay("Crude",
                 Bulk(BulkProperty("Pour point", "-12")),
                 Cuts(Cut("C5S", Property("Nickel", "3")), Cut("C1_C4", Property("Nickel", "1"))))));
 
@@ -109,7 +99,7 @@ namespace Tests
         {
             Assert.Empty(host.ConvertXMLToAssay("/no/such/file.xml"));
             Assert.Empty(host.Import("not XML"));
-            Assert.Single(host.Import(File(Assay("Bare"))));
+            Assert.Single(host.Import(AssayFile(Assay("Bare"))));
 
             string log = AFAMLogHelper.GetFullLog();
             Assert.Contains("The file /no/such/file.xml does not exist.", log);
@@ -123,7 +113,7 @@ namespace Tests
         {
             ((AfamDocument)host.PlugIn.UnityContainer.Resolve<IAfamDocument>()).CurrentCase = null;
 
-            Assert.Empty(host.Import(File(Assay("Crude", Bulk(), Cuts()))));
+            Assert.Empty(host.Import(AssayFile(Assay("Crude", Bulk(), Cuts()))));
         }
 
         [Fact]
@@ -133,7 +123,7 @@ namespace Tests
             host.Case.CreateAssay("Crude - 1");
             host.Case.CreateAssay("Crude - 3");
 
-            IAfamAssay assay = host.Import(File(Assay("Crude - 3", Bulk(), Cuts())))[0];
+            IAfamAssay assay = host.Import(AssayFile(Assay("Crude - 3", Bulk(), Cuts())))[0];
 
             Assert.Equal("Crude - 2", ((AfamAssay)assay).Name);
         }
@@ -141,7 +131,7 @@ namespace Tests
         [Fact]
         public void ThermalFracGivesTheDefaultPackageToAssaysNotFromCsvAndTheNormalModeNone()
         {
-            List<IAfamAssay> assays = host.Import(File(
+            List<IAfamAssay> assays = host.Import(AssayFile(
                 Assay("Crude", Bulk(), Cuts()),
                 Assay("Raw", "<SourceType><Value>CSV</Value></SourceType>", Bulk(), Cuts())));
 
@@ -161,7 +151,7 @@ namespace Tests
             host.Options.RunMode = AFAMRunMode.ThermalFrac;
             host.Case.FluidPackages.Add(new AfamAssayRefsys("Other", null));
             host.Case.DefaultRefsysFP = "Missing";
-            List<IAfamAssay> assays = host.Import(File(Assay("Crude", Bulk(BulkProperty("Ethane", "1")), Cuts())));
+            List<IAfamAssay> assays = host.Import(AssayFile(Assay("Crude", Bulk(BulkProperty("Ethane", "1")), Cuts())));
 
             host.AttachDefaultFp2Assay(assays);
 
