@@ -1,4 +1,6 @@
 using BelneLia.AspenFeedstockAssayManager.UI.Infrastructure;
+using ExternalAssayParser;
+using Microsoft.Practices.Composite.Events;
 using System.Linq;
 using Xunit;
 
@@ -22,6 +24,20 @@ namespace Tests
             });
             Assert.Equal(3, buttons.Select(button => button.ImplementCommand).Distinct().Count());
             host.PlugIn.Exit();
+        }
+
+        [Fact]
+        public void TheTwoEventsCarryAPathToOtherModules()
+        {
+            IEventAggregator eventAggregator = new EventAggregator();
+            string received = null;
+            eventAggregator.GetEvent<AssayFileUpdateEvent>().Subscribe(path => received = "assay " + path);
+            eventAggregator.GetEvent<PriceImportFileEvent>().Subscribe(path => received += ", prices " + path);
+
+            eventAggregator.GetEvent<AssayFileUpdateEvent>().Publish("a.xml");
+            eventAggregator.GetEvent<PriceImportFileEvent>().Publish("p.csv");
+
+            Assert.Equal("assay a.xml, prices p.csv", received);
         }
     }
 }
