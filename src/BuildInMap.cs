@@ -107,16 +107,8 @@ namespace ExternalAssayParser
                     LowerTemplerature = (string)node.Attribute("LowerTemperature"),
                     UpperTemperature = (string)node.Attribute("UpperTemperature")
                 });
-            propMap.Clear();
-            cutMap.Clear();
-            foreach (KeyValuePair<string, AFAMIndepProp> entry in props)
-            {
-                propMap.Add(entry.Key, entry.Value);
-            }
-            foreach (KeyValuePair<string, AFAMCutData> entry in cuts)
-            {
-                cutMap.Add(entry.Key, entry.Value);
-            }
+            propMap = props;
+            cutMap = cuts;
         }
 
         private static XAttribute Attribute(string name, string value)
