@@ -759,15 +759,14 @@ namespace ExternalAssayParser
                 }
             }
             IAfamCutDescription result = datatable.Cuts.CreateCut();
-            // The new cut's bounds are set as SI values without converting from °C, while matching
-            // against existing cuts is done in °C.
+            // The new cut's bounds are set in °C, the unit that matching against existing cuts uses.
             double LT_SIvalue = GetTemperSIValue(cutdata.LowerTemplerature);
             double UT_SIvalue = GetTemperSIValue(cutdata.UpperTemperature);
             
             
             result.Name = cutdata.CutName;
-            result.LowerTemperature.ValueSI = LT_SIvalue;
-            result.UpperTemperature.ValueSI = UT_SIvalue;
+            result.LowerTemperature.SetValueInUnits(LT_SIvalue, unit);
+            result.UpperTemperature.SetValueInUnits(UT_SIvalue, unit);
             
             
             return result;

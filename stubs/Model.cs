@@ -328,12 +328,12 @@ namespace BelneLia.AspenFeedstockAssayManager.Infrastructure
     }
 
     /// <summary>
-    /// Temperatures are held in °C, the base unit of the Temperature dimension; beside it stand the
-    /// dimensions that the catalogue's properties need.
+    /// Values are held in SI units, temperatures in K (IBP and FBP lie so far out that they read the
+    /// same in °C); beside the Temperature dimension stand those that the catalogue's properties need.
     /// </summary>
     public class AfamUnitTable : IAfamUnitTable
     {
-        public static readonly AfamUnitDimension Temperature = new AfamUnitDimension("Temperature", new AfamUnitValue("C", 1, 0), new AfamUnitValue("K", 1, -273.15), new AfamUnitValue("F", 5.0 / 9, -160.0 / 9));
+        public static readonly AfamUnitDimension Temperature = new AfamUnitDimension("Temperature", new AfamUnitValue("C", 1, 273.15), new AfamUnitValue("K", 1, 0), new AfamUnitValue("F", 5.0 / 9, 273.15 - 160.0 / 9));
         public static readonly AfamUnitDimension Density = new AfamUnitDimension("Density", new AfamUnitValue("kg/m3", 1, 0), new AfamUnitValue("g/cm3", 1000, 0));
         public static readonly AfamUnitDimension Fraction = new AfamUnitDimension("Fraction", new AfamUnitValue("fraction", 1, 0), new AfamUnitValue("%", 0.01, 0), new AfamUnitValue("wt%", 0.01, 0));
         public static readonly AfamUnitDimension KinematicViscosity = new AfamUnitDimension("KinematicViscosity", new AfamUnitValue("m2/s", 1, 0), new AfamUnitValue("cSt", 1.0E-6, 0));

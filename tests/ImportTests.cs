@@ -51,9 +51,10 @@ namespace Tests
             Assert.Equal(740, Host.Value(input, "Naphtha", "Density"), 6);
             Assert.Equal(0.2, Host.Value(input, "Naphtha", "MassYield"), 9);
             Assert.Equal(0.6E-6, Host.Value(input, "Naphtha", "KinematicViscosity"), 12);
-            Assert.Equal(40, input.Properties.PropertyInstances.Single(each => each.Property.Name == "KinematicViscosity").Parameter.ValueSI, 9);
+            IAfamUnitValue celsius = AfamUnitTable.Temperature.FindValue("C");
+            Assert.Equal(40, input.Properties.PropertyInstances.Single(each => each.Property.Name == "KinematicViscosity").Parameter.GetValueInUnits(celsius), 9);
             IAfamCutDescription naphtha = input.Cuts.Cuts.Single(cut => cut.Name == "Naphtha");
-            Assert.Equal(new[] { 36.0, 180.0 }, new[] { naphtha.LowerTemperature.ValueSI, naphtha.UpperTemperature.ValueSI });
+            Assert.Equal(new[] { 36.0, 180.0 }, new[] { naphtha.LowerTemperature.GetValueInUnits(celsius), naphtha.UpperTemperature.GetValueInUnits(celsius) });
             Assert.Equal(2, input.Cuts.Cuts.Count);
         }
 
