@@ -626,6 +626,10 @@ namespace ExternalAssayParser
                                           }
                                       }
                                       XmlNode propertiesnode = helper.GetSubNodeByName(curcut, "Properties");
+                                      if (propertiesnode == null)
+                                      {
+                                          continue;
+                                      }
                                       foreach (XmlNode prop in propertiesnode.ChildNodes)
                                       {
                                           String PropName = helper.GetAttributesValue(prop, "Name");
@@ -676,7 +680,7 @@ namespace ExternalAssayParser
                                               {
                                                   XmlNode unitnode = helper.GetSubNodeByName(inputvaluenode, "Unit");
                                                   IAfamUnitValue needunit = null;
-                                                  if (unitnode != null)
+                                                  if (unitnode != null && curpropIns.UnitDimension != null)
                                                   {
                                                       needunit = GuessUnit(curpropIns.UnitDimension, unitnode.InnerText);
                                                   }
@@ -964,11 +968,12 @@ namespace ExternalAssayParser
                 || String.Equals(curprop.PropertyName, "VolumeComposition")
                 || String.Equals(curprop.PropertyName, "MoleComposition"))
             {
-                // For compositions a second pass matches by the parameter string alone, whatever
-                // the property name.
+                // For compositions a second pass matches by the property name and the parameter
+                // string.
                 foreach (IAfamPropertyInstance eachpropins in datatable.Properties.PropertyInstances)
                 {
-                    if (String.Equals(eachpropins.Parameter.StringValue, curprop.ParameterValue))
+                    if (String.Equals(eachpropins.Property.Name, curprop.PropertyName)
+                        && String.Equals(eachpropins.Parameter.StringValue, curprop.ParameterValue))
                     {
                         IsFind = true;
                         result = eachpropins;

@@ -72,10 +72,11 @@ namespace Tests
         }
 
         [Fact]
-        public void CutPointWithoutValueSkipsTheCutAndTheFileGoesOn()
+        public void CutPointWithoutValueOrCutWithoutPropertiesSkipsTheCutAndTheFileGoesOn()
         {
             List<IAfamAssay> assays = host.Import(AssayFile(
                 Assay("Crude", Bulk(), Cuts(
+                    "<Cut Name=\"C1_C4\" />",
                     Cut("Residue", Property("Initial cut point", null), Property("Final cut point", "600"), Property("Density", "990")),
                     Cut("Gas oil", Property("Initial cut point", "350"), Property("Final cut point", null), Property("Density", "900")))),
                 Assay("Next", Bulk(), Cuts())));

@@ -57,5 +57,20 @@ namespace Tests
             Assert.Equal(properties, BuildInMap.propMap.Count);
             Assert.True(BuildInMap.cutMap.ContainsKey("C1_C4"));
         }
+
+        [Fact]
+        public void MassAndVolumeCompositionOfAComponentStayApartAndAUnitlessPropertyTakesItsNumber()
+        {
+            BuildInMap.propMap["Ethane vol"] = new AFAMIndepProp() { PropertyName = "VolumeComposition", PropertyUnit = "%", ParameterValue = "Ethane" };
+            BuildInMap.propMap["Cetane index"] = new AFAMIndepProp() { PropertyName = "CetaneIndex" };
+
+            IAfamAssay assay = new Host().Import(AssayFile(Assay("Crude",
+                Bulk(BulkProperty("Ethane vol", "2"), BulkProperty("Ethane", "1")),
+                Cuts(Cut("C5S", Property("Cetane index", "45", "-"))))))[0];
+
+            Assert.Equal(0.02, Host.Value(assay.ComponentData, "WholeCrude", "VolumeComposition"), 9);
+            Assert.Equal(0.01, Host.Value(assay.ComponentData, "WholeCrude", "MassComposition"), 9);
+            Assert.Equal(45, Host.Value(assay.namedRawDataCuts["Input"], "C5S", "CetaneIndex"));
+        }
     }
 }
