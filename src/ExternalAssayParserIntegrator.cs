@@ -1148,8 +1148,7 @@ namespace ExternalAssayParser
             OpenFileDialog fileDialog = new OpenFileDialog();
             fileDialog.Filter = "(*.xml)|*.xml";
             fileDialog.CheckFileExists = true;
-            // Several files can be selected, but only FileName, the first one chosen, is read.
-            fileDialog.Multiselect = true;
+            fileDialog.Multiselect = false;
             bool? dialogresult = fileDialog.ShowDialog();
             if (dialogresult.HasValue && dialogresult.Value)
             {
