@@ -25,7 +25,7 @@ namespace ExternalAssayParser
     public class AFAMCutData
     {
         public string CutName { get; set; }
-        public string LowerTemplerature { get; set; }
+        public string LowerTemperature { get; set; }
         public string UpperTemperature { get; set; }
     }
 
@@ -48,8 +48,8 @@ namespace ExternalAssayParser
 
         public static Dictionary<string, AFAMCutData> cutMap = new Dictionary<string, AFAMCutData>()
         {
-            { "C1_C4", new AFAMCutData() { CutName = "C1_C4", LowerTemplerature = "IBP", UpperTemperature = "36" } },
-            { "C5S", new AFAMCutData() { CutName = "C5S", LowerTemplerature = "36", UpperTemperature = "FBP" } }
+            { "C1_C4", new AFAMCutData() { CutName = "C1_C4", LowerTemperature = "IBP", UpperTemperature = "36" } },
+            { "C5S", new AFAMCutData() { CutName = "C5S", LowerTemperature = "36", UpperTemperature = "FBP" } }
         };
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace ExternalAssayParser
                     Attribute("Method", entry.Value.Method)))),
                 new XElement("Cuts", cutMap.Select(entry => new XElement("Cut",
                     Attribute("Name", entry.Key),
-                    Attribute("LowerTemperature", entry.Value.LowerTemplerature),
+                    Attribute("LowerTemperature", entry.Value.LowerTemperature),
                     Attribute("UpperTemperature", entry.Value.UpperTemperature))))).Save(fileName);
         }
 
@@ -104,7 +104,7 @@ namespace ExternalAssayParser
                 node => new AFAMCutData()
                 {
                     CutName = (string)node.Attribute("Name"),
-                    LowerTemplerature = (string)node.Attribute("LowerTemperature"),
+                    LowerTemperature = (string)node.Attribute("LowerTemperature"),
                     UpperTemperature = (string)node.Attribute("UpperTemperature")
                 });
             propMap = props;

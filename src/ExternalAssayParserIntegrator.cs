@@ -594,7 +594,7 @@ namespace ExternalAssayParser
                                                       // The temperature is kept as a string through
                                                       // ConvertSpecialValueToString, so special values
                                                       // stay comparable in IsSameCut.
-                                                      cutdata.LowerTemplerature = AFAMUtility.ConvertSpecialValueToString(dValue);
+                                                      cutdata.LowerTemperature = AFAMUtility.ConvertSpecialValueToString(dValue);
                                                   }
                                                   else
                                                   {
@@ -619,7 +619,7 @@ namespace ExternalAssayParser
                                                   }
                                               }
                                           }
-                                          if (String.IsNullOrEmpty(cutdata.LowerTemplerature)
+                                          if (String.IsNullOrEmpty(cutdata.LowerTemperature)
                                               || String.IsNullOrEmpty(cutdata.UpperTemperature))
                                           {
                                               continue;
@@ -656,7 +656,7 @@ namespace ExternalAssayParser
                                               {
                                                   propcutdata = new AFAMCutData();
                                                   propcutdata.CutName = "WholeCrude";
-                                                  propcutdata.LowerTemplerature = "IBP";
+                                                  propcutdata.LowerTemperature = "IBP";
                                                   propcutdata.UpperTemperature = "FBP";
                                               }
                                               curTable = comppropdatatable;
@@ -757,14 +757,14 @@ namespace ExternalAssayParser
             IAfamUnitValue unit = UnityContainer.Resolve<IAfamUnitTable>().FindDimension("Temperature").FindValue("C");
             foreach (IAfamCutDescription eachcut in datatable.Cuts.Cuts)
             {
-                if (this.IsSameCut(cutdata.LowerTemplerature, cutdata.UpperTemperature, unit, eachcut))
+                if (this.IsSameCut(cutdata.LowerTemperature, cutdata.UpperTemperature, unit, eachcut))
                 {
                     return eachcut;
                 }
             }
             IAfamCutDescription result = datatable.Cuts.CreateCut();
             // The new cut's bounds are set in °C, the unit that matching against existing cuts uses.
-            double LT_SIvalue = GetTemperSIValue(cutdata.LowerTemplerature);
+            double LT_SIvalue = GetTemperSIValue(cutdata.LowerTemperature);
             double UT_SIvalue = GetTemperSIValue(cutdata.UpperTemperature);
             
             
