@@ -764,13 +764,13 @@ namespace ExternalAssayParser
             }
             IAfamCutDescription result = datatable.Cuts.CreateCut();
             // The new cut's bounds are set in °C, the unit that matching against existing cuts uses.
-            double LT_SIvalue = GetTemperSIValue(cutdata.LowerTemperature);
-            double UT_SIvalue = GetTemperSIValue(cutdata.UpperTemperature);
+            double LT_value = GetTemperValue(cutdata.LowerTemperature);
+            double UT_value = GetTemperValue(cutdata.UpperTemperature);
             
             
             result.Name = cutdata.CutName;
-            result.LowerTemperature.SetValueInUnits(LT_SIvalue, unit);
-            result.UpperTemperature.SetValueInUnits(UT_SIvalue, unit);
+            result.LowerTemperature.SetValueInUnits(LT_value, unit);
+            result.UpperTemperature.SetValueInUnits(UT_value, unit);
             
             
             return result;
@@ -809,12 +809,12 @@ namespace ExternalAssayParser
         public Boolean EqualsCutTemp(string lt, double dlt, string elt)
         {
             Boolean LtFlag = false;
-            double LTSIvalue = double.NaN;
+            double LTvalue = double.NaN;
             // This parse uses the current culture, unlike the invariant parse used when reading
             // the file.
-            if (double.TryParse(lt, out LTSIvalue))
+            if (double.TryParse(lt, out LTvalue))
             {
-                if (Math.Abs(dlt - LTSIvalue) < AFAMPreDefineValue.TOL)
+                if (Math.Abs(dlt - LTvalue) < AFAMPreDefineValue.TOL)
                 {
                     LtFlag = true;
                 }
@@ -833,7 +833,7 @@ namespace ExternalAssayParser
         /// Turns "IBP" or "FBP" into the predefined values and parses anything else as a number;
         /// empty or unparsable text gives NaN.
         /// </summary>
-        public double GetTemperSIValue(String value)
+        public double GetTemperValue(String value)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -851,10 +851,10 @@ namespace ExternalAssayParser
                 }
                 else
                 {
-                    double SIvalue = double.NaN;
-                    if (double.TryParse(value, out SIvalue))
+                    double dValue = double.NaN;
+                    if (double.TryParse(value, out dValue))
                     {
-                        return SIvalue;
+                        return dValue;
                     }
                 }
             }

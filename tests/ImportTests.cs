@@ -165,11 +165,11 @@ namespace Tests
         [Fact]
         public void CutMatchingComparesBoundsAsTextOrWithinTolerance()
         {
-            Assert.Equal(AFAMPreDefineValue.IBP, host.PlugIn.GetTemperSIValue("IBP"));
-            Assert.Equal(AFAMPreDefineValue.FBP, host.PlugIn.GetTemperSIValue("FBP"));
-            Assert.Equal(36.5, host.PlugIn.GetTemperSIValue("36.5"));
-            Assert.True(double.IsNaN(host.PlugIn.GetTemperSIValue("")));
-            Assert.True(double.IsNaN(host.PlugIn.GetTemperSIValue("hot")));
+            Assert.Equal(AFAMPreDefineValue.IBP, host.PlugIn.GetTemperValue("IBP"));
+            Assert.Equal(AFAMPreDefineValue.FBP, host.PlugIn.GetTemperValue("FBP"));
+            Assert.Equal(36.5, host.PlugIn.GetTemperValue("36.5"));
+            Assert.True(double.IsNaN(host.PlugIn.GetTemperValue("")));
+            Assert.True(double.IsNaN(host.PlugIn.GetTemperValue("hot")));
 
             Assert.True(host.PlugIn.EqualsCutTemp("36", 36 + AFAMPreDefineValue.TOL / 2, "36"));
             Assert.False(host.PlugIn.EqualsCutTemp("36", 36.1, "36.1"));
