@@ -86,7 +86,7 @@ namespace ExternalAssayParser
         /// </summary>
         public override IEnumerable<IAfamPlugInCommand> GetUICommandList()
         {
-            String tootips = AFAMShellResource.TooltipImportSpiralXML;
+            String tooltips = AFAMShellResource.TooltipImportSpiralXML;
             List<IAfamPlugInCommand> result = new List<IAfamPlugInCommand>();
             IAfamPlugInCommand btnCmdLoadMB = new AfamPlugInCommand()
             {
@@ -95,11 +95,11 @@ namespace ExternalAssayParser
                 GroupItemDisplayName = AFAMShellResource.TextGroupSpiralXML,
                 ControlItemName = AFAMShellResource.TextControlImport,
                 ImplementCommand = StartMBScreenCommand,
-                sToolTip = tootips
+                sToolTip = tooltips
             };
             result.Add(btnCmdLoadMB);
 
-            tootips = AFAMShellResource.TextControlExportMapping;
+            tooltips = AFAMShellResource.TextControlExportMapping;
             IAfamPlugInCommand btnCmdExportMapping = new AfamPlugInCommand()
             {
                 TabItemName = "AFAMTabHome",
@@ -108,10 +108,10 @@ namespace ExternalAssayParser
                 ControlItemName = "ExportMapping",
                 ControlItemDisplayName = AFAMShellResource.TextControlExportMapping,
                 ImplementCommand = ExportMappingCommand,
-                sToolTip = tootips
+                sToolTip = tooltips
             };
             result.Add(btnCmdExportMapping);
-            tootips = AFAMShellResource.TextControlReplaceMapping;
+            tooltips = AFAMShellResource.TextControlReplaceMapping;
             IAfamPlugInCommand btnCmdReplaceMapping = new AfamPlugInCommand()
             {
                 TabItemName = "AFAMTabHome",
@@ -120,7 +120,7 @@ namespace ExternalAssayParser
                 ControlItemName = "ReplaceMapping",
                 ControlItemDisplayName = AFAMShellResource.TextControlReplaceMapping,
                 ImplementCommand = ReplaceMappingCommand,
-                sToolTip = tootips
+                sToolTip = tooltips
             };
             result.Add(btnCmdReplaceMapping);
 
@@ -429,7 +429,7 @@ namespace ExternalAssayParser
                       {
                           AFAMLogHelper.AddLog(AFAMBasicScreensResource.MsgNoBulkProperty);
                       }
-                      List<string> unknowlist = new List<string>();
+                      List<string> unknownlist = new List<string>();
                       // Bulk properties go into a whole-crude cut that runs from IBP to FBP, one
                       // in the input table and one in the component table.
                       IAfamCutDescription wholecut = propdatatable.Cuts.CreateCut();
@@ -535,7 +535,7 @@ namespace ExternalAssayParser
                               {
                                   // Unmapped bulk property names are gathered and logged once for
                                   // each assay, after all cuts have been read.
-                                  unknowlist.Add(propname);
+                                  unknownlist.Add(propname);
                               }
                               
                           }
@@ -577,8 +577,8 @@ namespace ExternalAssayParser
                                           }
                                           foreach (XmlNode cutpropnode in cutpropslist.ChildNodes)
                                           {
-                                              String CutName1 = helper.GetAttributesValue(cutpropnode, "Name");
-                                              if (String.Equals("Initial cut point", CutName1))
+                                              String CutPropName = helper.GetAttributesValue(cutpropnode, "Name");
+                                              if (String.Equals("Initial cut point", CutPropName))
                                               {
                                                   XmlNode valuenode = helper.GetSubNodeByPath(cutpropnode, new List<string>() { "InputValue", "Value" });
                                                   if (valuenode == null)
@@ -598,10 +598,10 @@ namespace ExternalAssayParser
                                                   }
                                                   else
                                                   {
-                                                      AFAMLogHelper.AddLog(CutName + " : " + CutName1 + " : " + valuenode.InnerText);
+                                                      AFAMLogHelper.AddLog(CutName + " : " + CutPropName + " : " + valuenode.InnerText);
                                                   }
                                               }
-                                              else if (String.Equals("Final cut point", CutName1))
+                                              else if (String.Equals("Final cut point", CutPropName))
                                               {
                                                   XmlNode valuenode = helper.GetSubNodeByPath(cutpropnode, new List<string>() { "InputValue", "Value" });
                                                   if (valuenode == null)
@@ -615,7 +615,7 @@ namespace ExternalAssayParser
                                                   }
                                                   else
                                                   {
-                                                      AFAMLogHelper.AddLog(CutName + " : " + CutName1 + " : " + valuenode.InnerText);
+                                                      AFAMLogHelper.AddLog(CutName + " : " + CutPropName + " : " + valuenode.InnerText);
                                                   }
                                               }
                                           }
@@ -635,9 +635,9 @@ namespace ExternalAssayParser
                                           String PropName = helper.GetAttributesValue(prop, "Name");
                                           if (!BuildInMap.propMap.ContainsKey(PropName))
                                           {
-                                              if (!unknowlist.Contains(PropName))
+                                              if (!unknownlist.Contains(PropName))
                                               {
-                                                  unknowlist.Add(PropName);
+                                                  unknownlist.Add(PropName);
                                               }
                                               continue;
                                           }
@@ -733,10 +733,10 @@ namespace ExternalAssayParser
                               }
                           }
                       }
-                      if (unknowlist.Count() > 0)
+                      if (unknownlist.Count() > 0)
                       {
                           AFAMLogHelper.AddLog(AFAMBasicScreensResource.MsgFollowingIsUnknowProperty);
-                          AFAMLogHelper.AddLog(unknowlist);
+                          AFAMLogHelper.AddLog(unknownlist);
                       }
                       assays.Add(assay);
                   }
