@@ -553,10 +553,8 @@ namespace ExternalAssayParser
                               XmlNode cutsnode = helper.GetSubNodeByName(eachplantdata, "Cuts");
                               if (cutsnode != null)
                               {
-                                  int Index = 0;
                                   foreach (XmlNode curcut in cutsnode.ChildNodes)
                                   {
-                                      Index++;
                                       String CutName = helper.GetAttributesValue(curcut, "Name");
                                       AFAMCutData cutdata = null;
                                       // Mapped cut names take their temperatures from the map; any
@@ -990,7 +988,6 @@ namespace ExternalAssayParser
             else
             {
               
-                List<IAfamPropertyInstance> allproppara = datatable.Properties.PropertyInstances.ToList<IAfamPropertyInstance>();
                 result = datatable.Properties.CreatePropertyInstance(curprop.PropertyName);
 
                 string value = curprop.ParameterValue;
@@ -1026,10 +1023,6 @@ namespace ExternalAssayParser
                 result.Method = curprop.Method;
                 
                
-            }
-            if (result == null)
-            {
-                result = null;
             }
             return result;
         }
