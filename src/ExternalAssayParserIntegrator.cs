@@ -88,16 +88,16 @@ namespace ExternalAssayParser
         {
             String tooltips = AFAMShellResource.TooltipImportSpiralXML;
             List<IAfamPlugInCommand> result = new List<IAfamPlugInCommand>();
-            IAfamPlugInCommand btnCmdLoadMB = new AfamPlugInCommand()
+            IAfamPlugInCommand btnCmdImport = new AfamPlugInCommand()
             {
                 TabItemName = "AFAMTabHome",
                 GroupItemName = "SpiralXML",
                 GroupItemDisplayName = AFAMShellResource.TextGroupSpiralXML,
                 ControlItemName = AFAMShellResource.TextControlImport,
-                ImplementCommand = StartMBScreenCommand,
+                ImplementCommand = ImportCommand,
                 sToolTip = tooltips
             };
-            result.Add(btnCmdLoadMB);
+            result.Add(btnCmdImport);
 
             tooltips = AFAMShellResource.TextControlExportMapping;
             IAfamPlugInCommand btnCmdExportMapping = new AfamPlugInCommand()
@@ -138,19 +138,19 @@ namespace ExternalAssayParser
         /// </summary>
         public void InitializeCommands()
         {
-            StartMBScreenCommand = new DelegateCommand<object>(ExecuteStartMBScreenCommand, CanExecuteStartMBScreenCommand);
+            ImportCommand = new DelegateCommand<object>(ExecuteImportCommand, CanExecuteImportCommand);
             ExportMappingCommand = new DelegateCommand<object>(ExecuteExportMappingCommand, CanExecuteExportMappingCommand);
             ReplaceMappingCommand = new DelegateCommand<object>(ExecuteReplaceMappingCommand, CanExecuteReplaceMappingCommand);
         }
-        #region MB Manager
+        #region Import
 
-        private ICommand StartMBScreenCommand { get; set; }
+        private ICommand ImportCommand { get; set; }
 
         /// <summary>
         /// Imports the chosen files, attaches a fluid package, refits each assay and then tells
         /// listeners which assays changed.
         /// </summary>
-        private void ExecuteStartMBScreenCommand(object args)
+        private void ExecuteImportCommand(object args)
         {
             Boolean bHasDefault = true;
             Boolean bHasFPInAssay = true;
@@ -1068,7 +1068,7 @@ namespace ExternalAssayParser
         /// Import is turned off while the active shell screen is an AFAMBasicScreen with ScreenType
         /// 1.
         /// </summary>
-        private bool CanExecuteStartMBScreenCommand(object args)
+        private bool CanExecuteImportCommand(object args)
         {
             if (System.Windows.Application.Current.MainWindow is BelneLia.Visualisation.CommonShell.CommonShellWindow)
             {
@@ -1082,7 +1082,7 @@ namespace ExternalAssayParser
             return true;
 
         }
-        #endregion MB Manager
+        #endregion Import
 
         #region Export Mapping
 
